@@ -1,0 +1,353 @@
+using System;
+using System.Drawing;
+using ImageProcessor;
+using ROI;
+
+namespace Tracker
+{
+	public interface ITracker
+	{
+		int Iterations					{ get; }
+
+		float[] TargetModel				{ get; }
+		float[] CandidateModel			{ get; }
+		
+		float BhattacharyyaCoefficient	{ get; }
+		
+		Bitmap BackProjectionImage		{ get; }
+
+		void CreateTargetModel(Bitmap bmp, Rectangle roi);
+		Rectangle Track(Bitmap bmp, Rectangle roi);
+
+		Point Top						{ get; }
+		Point Bottom					{ get; }
+		Point Left						{ get; }
+		Point Right						{ get; }
+	}
+
+	/// <summary>
+	/// Mean-shift tracker. It moves the window to the weighted centroid of the candidate pixels
+	/// until the move is under 0.1 pixel or 30 steps have run.
+	/// </summary>
+	public class MeanShift : Moment, ITracker
+	{
+		//
+		// Constants
+		//
+		private	const int	MEANSHIFT_ITERATIONS	= 30;
+		/// <summary>
+		/// This caps the halving steps over a whole Track call, not per mean-shift step, because
+		/// the counter is reset only at the start of Track.
+		/// </summary>
+		private	const int	DISTANCE_ITERATIONS		= 30;
+
+		//
+		// Data Members
+		//
+		private Model.Class TrackerClass;
+				
+		private int	_msIterations					= 0;
+		private int	_dIterations					= 0;
+		
+		private int	_previousTargetCentreX			= 0;
+		private int _previousTargetCentreY			= 0;
+		
+		private Bitmap _backProjImage				= null;
+
+		private ROI.Window _roiWindow				= null;
+
+		//
+		// Accessors
+		//
+		public Processor.ColourScheme ColourScheme
+		{
+			get { return _colourScheme; }
+			set { _colourScheme = value; }
+		}
+		
+		public int Iterations
+		{
+			get { return _msIterations; }
+		}		
+		
+		public float[] TargetModel
+		{
+			get { return Model.TargetC1Model; }
+		}
+		
+		public float[] CandidateModel
+		{
+			get { return Model.CandidateC1Model; }
+		}
+				
+		public Bitmap BackProjectionImage
+		{
+			get { return backProjImage; }
+		}
+
+		//
+		// Constructors
+		//
+			
+		public MeanShift()
+		{
+			_roiWindow	= new ROI.Window();
+		}
+
+		public MeanShift(int numberOfBins, bool createBackProjImage, Model.Class trackerClass)
+		{
+			this.NumberOfBins				= numberOfBins;
+			CreateBackProjectionImage		= createBackProjImage;
+			
+			_roiWindow						= new ROI.Window();
+			TrackerClass					= trackerClass;
+		}
+
+		//
+		// Public Members
+		//
+		public virtual Point Top
+		{
+			get { return new Point(0,0); }
+		}
+		
+		public virtual Point Bottom
+		{
+			get { return new Point(0,0); }
+		}
+		
+		public virtual Point Left
+		{
+			get { return new Point(0,0); }
+		}
+
+		public virtual Point Right
+		{
+			get { return new Point(0,0); }
+		}
+		
+		/// <summary>
+		/// Builds the target histograms from the given window, always with the RGB scheme and the
+		/// class given at construction. It records the window centre as the start point for the
+		/// next Track.
+		/// </summary>
+		public void CreateTargetModel(Bitmap bmp, Rectangle roiWindow)
+		{
+			Bitmap targetImage			= Utility.Crop(bmp, roiWindow);
+
+			Model.Bitmap				= targetImage;
+			Model.RegionOfInterest		= roiWindow;
+			Model.NumberOfBins			= NumberOfBins;
+			Model.ColourScheme			= Processor.ColourScheme.RGB;
+			Model.ClassType				= TrackerClass;
+			
+			Model.CreateTargetModel();
+			
+			// The centre uses integer halving: Left 10 and Right 50 give 30.
+			_previousTargetCentreX		= (roiWindow.Left + roiWindow.Right)/2;
+			_previousTargetCentreY		= (roiWindow.Top + roiWindow.Bottom)/2;
+		}
+
+		/// <summary>
+		/// Returns the last window placed by the inner ROI window. The previous centre carries over
+		/// from one frame to the next.
+		/// </summary>
+		public virtual Rectangle Track(Bitmap bmp, Rectangle window)
+		{
+			float distance				= 0f;
+			float candidateCoefficient	= 0f;
+			float targetCoefficient		= 0f;
+			int newCentreX 				= _previousTargetCentreX;
+			int newCentreY 				= _previousTargetCentreY;
+			
+			BinRange					= 256/NumberOfBins;
+			// Works on clones so that painting the back-projection never touches the caller's
+			// bitmap.
+			FrameImage					= (Bitmap) bmp.Clone();
+			backProjImage				= (Bitmap) bmp.Clone();
+			
+			_msIterations				= 0;
+			_dIterations				= 0;
+			
+			do
+			{
+				RegionOfInterest		= window;
+				// The score at the unmoved window is the baseline that the moved window must beat.
+				CreateCandidateModel();
+
+				candidateCoefficient	= Model.BhattacharyyaCoefficient;
+				
+				Calculate();
+				
+				// The sums are divided only when the total weight exceeds 1. Otherwise the raw
+				// sums are used as the offset, which avoids dividing by zero or by a tiny total.
+				if (ZerothMoment > 1)
+				{
+					_firstMomentX		/= _zerothMoment;
+					_firstMomentY		/= _zerothMoment;
+				}
+				
+				newCentreX 				= (int) window.X + (int) FirstMomentX;
+				newCentreY 				= (int) window.Y + (int) FirstMomentY;
+
+				_roiWindow.RegionOfInterest = window;
+				_roiWindow.MoveCentreTo(newCentreX, newCentreY);
+
+				RegionOfInterest		= _roiWindow.RegionOfInterest;
+				CreateCandidateModel();
+				targetCoefficient		= Model.BhattacharyyaCoefficient;
+				
+				// While the moved window matches worse, the centre steps back halfway toward the
+				// previous centre. A new x of 40 with a previous x of 30 gives 35, then 33.
+				while ((targetCoefficient < candidateCoefficient) && (_dIterations < DISTANCE_ITERATIONS))
+				{
+					newCentreX			= (int) Math.Ceiling((float) (newCentreX + _previousTargetCentreX)/2f);
+					newCentreY			= (int) Math.Ceiling((float) (newCentreY + _previousTargetCentreY)/2f);
+
+					_roiWindow.MoveCentreTo(newCentreX, newCentreY);
+
+					RegionOfInterest	= _roiWindow.RegionOfInterest;
+					CreateCandidateModel();
+					targetCoefficient	= Model.BhattacharyyaCoefficient;
+
+					_dIterations++;
+				}
+
+				// Centres are integers, so a distance under 0.1 means the window did not move at
+				// all.
+				distance				= (float) Math.Sqrt(
+											(float) Math.Pow(newCentreX - _previousTargetCentreX, 2) +
+											(float) Math.Pow(newCentreY - _previousTargetCentreY, 2));
+
+				_previousTargetCentreX	= newCentreX;
+				_previousTargetCentreY	= newCentreY;
+				
+				_msIterations++;
+			}
+			while ((distance >= 0.1) && (_msIterations < MEANSHIFT_ITERATIONS));
+
+			return _roiWindow.RegionOfInterest;
+		}
+		
+		public float BhattacharyyaCoefficient
+		{
+			get { return Model.BhattacharyyaCoefficient; } 
+		}
+
+		protected int PreviousTargetCentreX
+		{
+			get { return _previousTargetCentreX; }
+		}
+
+		protected int PreviousTargetCentreY
+		{
+			get { return _previousTargetCentreY; }
+		}
+
+		protected int NumberOfBins
+		{
+			get { return _numberOfBins; }
+			set { _numberOfBins = value; }
+		}
+		
+		protected float ZerothMoment
+		{
+			get { return _zerothMoment;		 }
+		}
+
+		protected float FirstMomentX
+		{
+			get { return _firstMomentX;		 }
+		}
+
+		protected float FirstMomentY
+		{
+			get { return _firstMomentY;		 }
+		}
+
+		protected float SecondMomentX
+		{
+			get { return _secondMomentX;		 }
+		}
+
+		protected float SecondMomentY
+		{
+			get { return _secondMomentY;		 }
+		}
+	}
+	
+	public partial class CamShift : MeanShift
+	{
+		//
+		// Data Members
+		//	
+		private Point _bottom;
+		private Point _top;
+		private Point _left;
+		private Point _right;
+		
+		public CamShift() {}
+		
+		public CamShift(int numberOfBins, bool createBackProjImage)
+		{
+			NumberOfBins				= numberOfBins;
+			CreateBackProjectionImage	= createBackProjImage;
+		}
+		
+		//
+		// Public Members
+		//
+		public override Point Top
+		{
+			get { return _top; }
+		}
+		
+		public override Point Bottom
+		{
+			get { return _bottom; }
+		}
+		
+		public override Point Left
+		{
+			get { return _left; }
+		}
+
+		public override Point Right
+		{
+			get { return _right; }
+		}
+		
+		/// <summary>
+		/// Runs mean-shift, then sizes the resulting window from its moments.
+		/// </summary>
+		public override Rectangle Track(Bitmap bmp, Rectangle window)
+		{
+			int ptcX		= PreviousTargetCentreX;
+			int ptcY		= PreviousTargetCentreY;
+
+			Rectangle roiWindow			= base.Track(bmp, window);
+			Rectangle newRoiWindow		= GetNewRoiWindow(roiWindow);
+			
+			return newRoiWindow;
+		}
+
+		//
+		// Compute the second moment terms a, b and c of the window
+		//
+		private	void Findabc(Rectangle window, out float a, out float b, out float c)
+		{
+			// The squared window centre is subtracted from each moment, and the absolute values
+			// keep a, b and c non-negative.
+			int xCentre					= (int) Math.Ceiling((double)((window.Left + window.Right)/2));
+			int yCentre					= (int) Math.Ceiling((double)((window.Top + window.Bottom)/2));
+
+			float newA					= Math.Abs(SecondMomentX/ZerothMoment - (float) Math.Pow(xCentre, 2));
+			float newB					= Math.Abs(2 * (FirstMomentXY/ZerothMoment - xCentre * yCentre));
+			float newC					= Math.Abs(SecondMomentY/ZerothMoment - (float) Math.Pow(yCentre, 2));
+			
+			a							= newA;
+			b							= newB;
+			c							= newC;
+		}
+	}
+}
