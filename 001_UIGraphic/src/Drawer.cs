@@ -1,6 +1,8 @@
 using System.Windows.Forms;
 using System.Drawing;
 using ImageProcessor;
+using ROI;
+using Tracker;
 using System;
 
 namespace UIGraphic

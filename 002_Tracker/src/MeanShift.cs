@@ -221,6 +221,7 @@ namespace Tracker
 
 				_previousTargetCentreX	= newCentreX;
 				_previousTargetCentreY	= newCentreY;
+				window					= _roiWindow.RegionOfInterest;
 				
 				_msIterations++;
 			}
@@ -332,17 +333,66 @@ namespace Tracker
 		}
 
 		//
+		// Sizes the window to the ellipse of the moments that mean-shift left, keeping its centre,
+		// and sets the axes, the roll and the axes' ends
+		//
+		private Rectangle GetNewRoiWindow(Rectangle roiWindow)
+		{
+			if (ZerothMoment == 0)
+				return roiWindow;
+
+			float a, b, c;
+
+			// The moments are summed from the crop's top-left corner
+			Findabc(new Rectangle(0, 0, roiWindow.Width, roiWindow.Height), out a, out b, out c);
+
+			// theta is the major axis' angle in screen coordinates, where y grows downward
+			double theta				= Math.Atan2(b, a - c)/2;
+			double root					= Math.Sqrt(b * b + (a - c) * (a - c));
+			double cos					= Math.Cos(theta);
+			double sin					= Math.Sin(theta);
+
+			_rollRadians				= (float) -theta;
+			_length						= (int) Math.Ceiling(2 * Math.Sqrt(((a + c) + root)/2));
+			_width						= (int) Math.Ceiling(2 * Math.Sqrt(((a + c) - root)/2));
+
+			int centreX					= (roiWindow.Left + roiWindow.Right)/2;
+			int centreY					= (roiWindow.Top + roiWindow.Bottom)/2;
+
+			ROI.Window newWindow		= new ROI.Window(roiWindow.X, roiWindow.Y,
+											(int) Math.Ceiling(2 * Math.Sqrt(_length * _length * cos * cos + _width * _width * sin * sin)),
+											(int) Math.Ceiling(2 * Math.Sqrt(_length * _length * sin * sin + _width * _width * cos * cos)));
+			newWindow.MoveCentreTo(centreX, centreY);
+
+			// The major axis' ends are Top, the higher, and Bottom; the minor axis' ends are Left,
+			// the further left, and Right.
+			int majorX					= (int) Math.Round(_length * cos);
+			int majorY					= (int) Math.Round(_length * sin);
+			int minorX					= (int) Math.Round(-_width * sin);
+			int minorY					= (int) Math.Round(_width * cos);
+			int majorSign				= (majorY > 0) ? -1 : 1;
+			int minorSign				= (minorX > 0) ? -1 : 1;
+
+			_top						= new Point(centreX + majorSign * majorX, centreY + majorSign * majorY);
+			_bottom						= new Point(centreX - majorSign * majorX, centreY - majorSign * majorY);
+			_left						= new Point(centreX + minorSign * minorX, centreY + minorSign * minorY);
+			_right						= new Point(centreX - minorSign * minorX, centreY - minorSign * minorY);
+
+			return newWindow.RegionOfInterest;
+		}
+
+		//
 		// Compute the second moment terms a, b and c of the window
 		//
 		private	void Findabc(Rectangle window, out float a, out float b, out float c)
 		{
-			// The squared window centre is subtracted from each moment, and the absolute values
-			// keep a, b and c non-negative.
+			// The squared window centre is subtracted from each moment. The absolute values keep a
+			// and c non-negative, while b keeps its sign, which tells the tilt's direction.
 			int xCentre					= (int) Math.Ceiling((double)((window.Left + window.Right)/2));
 			int yCentre					= (int) Math.Ceiling((double)((window.Top + window.Bottom)/2));
 
 			float newA					= Math.Abs(SecondMomentX/ZerothMoment - (float) Math.Pow(xCentre, 2));
-			float newB					= Math.Abs(2 * (FirstMomentXY/ZerothMoment - xCentre * yCentre));
+			float newB					= 2 * (FirstMomentXY/ZerothMoment - xCentre * yCentre);
 			float newC					= Math.Abs(SecondMomentY/ZerothMoment - (float) Math.Pow(yCentre, 2));
 			
 			a							= newA;

@@ -29,6 +29,10 @@ namespace Tracker
 		protected float _secondMomentY				= 0f;
 
 		protected float FirstMomentXY			 	= 0f;
+
+		protected int _length						= 0;
+		protected int _width						= 0;
+		protected float _rollRadians				= 0f;
 		
 		protected Bitmap backProjImage				= null;
 		protected Bitmap FrameImage					= null;
@@ -44,6 +48,40 @@ namespace Tracker
 		{
 			Utility						= new Utility();
 			Model						= new Model();
+		}
+
+		//
+		// Accessors
+		//
+
+		// Half lengths of the major and minor axes
+		public int Length
+		{
+			get { return _length; }
+		}
+
+		public int Width
+		{
+			get { return _width; }
+		}
+
+		// Positive where the major axis tilts up to the right, negative where it tilts down
+		public float RollRadians
+		{
+			get { return _rollRadians; }
+		}
+
+		//
+		// Public Members
+		//
+		public float ToDegrees(float radians)
+		{
+			return (float) (radians * 180/Math.PI);
+		}
+
+		public float ToRadians(float degrees)
+		{
+			return (float) (degrees * Math.PI/180);
 		}
 
 		/// <summary>

@@ -9,8 +9,8 @@ namespace Tracker
 		//
 		// Constants
 		//
-		private const int	PREVIEW_WINDOW_WIDTH	= 320;
-		private const int	PREVIEW_WINDOW_HEIGHT	= 240;
+		internal const int	PREVIEW_WINDOW_WIDTH	= 320;
+		internal const int	PREVIEW_WINDOW_HEIGHT	= 240;
 		private const float	SEARCH_WINDOW_SCALE		= 1.3f;
 		
 		//
@@ -94,6 +94,14 @@ namespace Tracker
 				
 				CheckScaledBounds();
 			}
+		}
+
+		//
+		// Clips the scaled window to the camera preview
+		//
+		private void CheckScaledBounds()
+		{
+			_rectangle				= Rectangle.Intersect(_rectangle, new Rectangle(0, 0, PREVIEW_WINDOW_WIDTH, PREVIEW_WINDOW_HEIGHT));
 		}
 		
 		//
