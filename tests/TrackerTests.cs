@@ -79,6 +79,30 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ProcessorCountsTheCentreMoreByTheKernelAndWeighsDownCommonBorderColours()
+		{
+			Rectangle window						= new Rectangle(140, 100, 40, 40);
+			Processor processor						= new Processor();
+
+			// Hue bins: the blob 0, the green strip 5, the background 8. The border outside the
+			// inner 30x30 holds 80 green pixels and 620 of the background.
+			processor.NumberOfBins					= 16;
+			processor.Bitmap						= new Utility().Crop(Frame((graphics, brush) =>
+			{
+				graphics.FillRectangle(brush, 150, 110, 20, 20);
+				graphics.FillRectangle(Brushes.Green, 140, 100, 40, 2);
+			}), window);
+
+			Assert.Equal(400f/1600, processor.CreateHueModel()[0], 3);
+			Assert.True(processor.CreateEpanichnekovKernelHueModel()[0] > 0.4f);
+
+			processor.CreateBgWeightedHueModel(window, out float[] model, out float[] background);
+
+			Assert.Equal(620f/700, background[8], 3);
+			Assert.Equal(400f/(400 + 80 + 1120 * 80f/620), model[0], 3);
+		}
+
+		[Fact]
 		public void MeanShiftFollowsABlobThatMovesFurtherThanOneStep()
 		{
 			MeanShift tracker						= new MeanShift(16, true, Model.Class.NORMAL);
