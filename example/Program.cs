@@ -87,6 +87,7 @@ namespace Example
 			form.Controls.Add(picBox);
 			form.Shown							+= (sender, e) =>
 			{
+				// The picture box still paints once after Shown, which would wipe the window
 				Application.DoEvents();
 				Drawer.DrawWindow(picBox, new ROI.Window(roi.X, roi.Y, roi.Width, roi.Height), Color.Yellow);
 			};
