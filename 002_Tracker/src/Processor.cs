@@ -268,8 +268,6 @@ namespace ImageProcessor
 				for (int x = 0; x < width; x++)
 				{
 					Color colour					= _bitmap.GetPixel(x, y);
-					int max							= Math.Max(colour.R, Math.Max(colour.G, colour.B));
-					int min							= Math.Min(colour.R, Math.Min(colour.G, colour.B));
 
 					switch (scheme)
 					{
@@ -280,6 +278,9 @@ namespace ImageProcessor
 							break;
 
 						default:
+							int max					= Math.Max(colour.R, Math.Max(colour.G, colour.B));
+							int min					= Math.Min(colour.R, Math.Min(colour.G, colour.B));
+
 							pixel[0]				= Hue(colour);
 							pixel[1]				= (max == 0) ? 0 : (max - min) * 255/max;
 							pixel[2]				= max;
