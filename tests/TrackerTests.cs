@@ -71,11 +71,14 @@ namespace Tests
 			model.CreateCandidateModel();
 
 			Assert.Equal(1f, model.BhattacharyyaCoefficient, 3);
+			// The weight of the crop's centre pixel, which reads the candidate's own pixel values
+			Assert.Equal(1f, model.GetWeight(20 * 40 + 20), 3);
 
 			model.Bitmap							= utility.Crop(Frame((graphics, brush) => graphics.Clear(Color.FromArgb(40, 200, 60))), window);
 			model.CreateCandidateModel();
 
 			Assert.True(model.BhattacharyyaCoefficient < 0.9f);
+			Assert.Equal(0f, model.GetWeight(20 * 40 + 20));
 		}
 
 		[Fact]
@@ -166,6 +169,8 @@ namespace Tests
 			}
 
 			AssertCentre(140, 125, window);
+			// A frame without the blob leaves the window where it was
+			Assert.Equal(window, tracker.Track(Frame(Rectangle.Empty), window));
 		}
 
 		[Fact]

@@ -34,6 +34,7 @@ namespace UIGraphic
             graphicsObject.DrawRectangle(pen, roi.RegionOfInterest);
 
             graphicsObject.Dispose();
+            pen.Dispose();
         }
 
         /// <summary>
@@ -104,6 +105,8 @@ namespace UIGraphic
             }
 
             graphicsObject.Dispose();
+            majorAxisPen.Dispose();
+            minorAxisPen.Dispose();
 
             // The same bitmap is changed in place and returned, not copied.
             return bitmap;

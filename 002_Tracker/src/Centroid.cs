@@ -167,9 +167,9 @@ namespace Tracker
 			centroidX						= (int) Math.Ceiling((float) (window.Left + centroidX));
 			centroidY						= (int) Math.Ceiling((float) (window.Top + centroidY));
 			
-			// A centroid at the frame origin counts as no detection, and the input window is
+			// No pixel within the mean hue counts as no detection, and the input window is
 			// returned unchanged.
-			if (centroidX == 0 && centroidY == 0)
+			if (_targetArea == 0)
 				return window;
 							
 			// The 20-pixel margin keeps the window usable when the area is small.

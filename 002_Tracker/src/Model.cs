@@ -205,7 +205,7 @@ namespace Tracker
 		}
 		
 		/// <summary>
-		/// Most candidate paths also fill the per-pixel value arrays, and GetWeight indexes these
+		/// Every candidate path also fills the per-pixel value arrays, and GetWeight indexes these
 		/// by pixel.
 		/// </summary>
 		public void CreateCandidateModel()
@@ -294,9 +294,8 @@ namespace Tracker
 							break;
 						
 						case Processor.ColourScheme.Hue:
-							// This path produces no per-pixel array, so _c1Value keeps whatever an
-							// earlier call left in it.
-							_processor.CreateEpanichnekovKernelBgWeightedHueModel(_roiWindow, out _candidateC1Model, out _bgC1Model);
+							_processor.CreateEpanichnekovKernelBgWeightedHueModel(_roiWindow, out _candidateC1Model, out _bgC1Model,
+								out _c1Value);
 							break;
 					}
 					break;

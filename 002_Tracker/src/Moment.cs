@@ -95,7 +95,7 @@ namespace Tracker
 							
 			Model.Bitmap					= _croppedBmp;
 			Model.RegionOfInterest			= RegionOfInterest;
-			ImageScale 						= FrameImage.Width/_croppedBmp.Width;
+			ImageScale 						= (float) FrameImage.Width/_croppedBmp.Width;
 			
 			Model.CreateCandidateModel();			
 		}

@@ -183,8 +183,14 @@ namespace ImageProcessor
 
 		public void CreateEpanichnekovKernelBgWeightedHueModel(Rectangle roiWindow, out float[] model, out float[] bgModel)
 		{
+			CreateEpanichnekovKernelBgWeightedHueModel(roiWindow, out model, out bgModel, out _);
+		}
+
+		public void CreateEpanichnekovKernelBgWeightedHueModel(Rectangle roiWindow, out float[] model, out float[] bgModel,
+			out int[] value)
+		{
 			CreateModel(ColourScheme.Hue, true, roiWindow, null, out model, out _, out _,
-				out bgModel, out _, out _, out _, out _, out _);
+				out bgModel, out _, out _, out value, out _, out _);
 		}
 
 		//

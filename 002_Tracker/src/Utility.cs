@@ -210,8 +210,8 @@ namespace Tracker
 			else
 				centreY							= window.Top - (yCentre - centreY);
 			
-			centreX								= (centreX < 0) ? xCentre : centreX;
-			centreY								= (centreY < 0) ? yCentre : centreY;
+			centreX								= (centreX < 0) ? 0 : centreX;
+			centreY								= (centreY < 0) ? 0 : centreY;
 
 			if (centreX + window.Width >= PREVIEW_WINDOW_WIDTH)
 				centreX							= PREVIEW_WINDOW_WIDTH - window.Width;
@@ -237,13 +237,12 @@ namespace Tracker
 			x									= (x < 0) ? 0 : x;
 			y									= (y < 0) ? 0 : y;
 
-			// Edge clamping uses the current window's size, while the returned rectangle takes the
-			// new size.
-			if (x + window.Width >= PREVIEW_WINDOW_WIDTH)
-				x								= PREVIEW_WINDOW_WIDTH - window.Width;
+			// Edge clamping uses the new size, as the returned rectangle does.
+			if (x + width >= PREVIEW_WINDOW_WIDTH)
+				x								= PREVIEW_WINDOW_WIDTH - width;
 			
-			if (y + window.Height >= PREVIEW_WINDOW_HEIGHT)
-				y								= PREVIEW_WINDOW_HEIGHT - window.Height;
+			if (y + height >= PREVIEW_WINDOW_HEIGHT)
+				y								= PREVIEW_WINDOW_HEIGHT - height;
 			
 			return new Rectangle(x, y, width, height);
 		}
