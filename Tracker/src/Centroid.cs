@@ -164,8 +164,8 @@ namespace Tracker
 				_backProjImage				= threshImage;
 			
 			// Converts the centroid from window-relative to frame coordinates.
-			centroidX						= (int) Math.Ceiling((float) (window.Left + centroidX));
-			centroidY						= (int) Math.Ceiling((float) (window.Top + centroidY));
+			centroidX						= window.Left + centroidX;
+			centroidY						= window.Top + centroidY;
 			
 			// No pixel within the mean hue counts as no detection, and the input window is
 			// returned unchanged.
@@ -176,8 +176,8 @@ namespace Tracker
 			ROI.Window roiWindow			= new ROI.Window(
 												window.X,
 												window.Y,
-												20 + (int) Math.Ceiling((float) _windowWidthScale*_targetArea),
-												20 + (int) Math.Ceiling((float) _windowHeightScale*_targetArea));
+												20 + (int) Math.Ceiling(_windowWidthScale*_targetArea),
+												20 + (int) Math.Ceiling(_windowHeightScale*_targetArea));
 			roiWindow.MoveCentreTo(centroidX, centroidY);
 						
 			return new Rectangle(roiWindow.Left, roiWindow.Top, roiWindow.Width, roiWindow.Height);

@@ -120,9 +120,9 @@ namespace Tracker
 			
 			// Weights are read in scanline order, so xy has to advance once per pixel in the same
 			// row-major order in which the model stored its pixel values.
-			for (int y = 0; y < (_croppedBmp).Height; y++)
+			for (int y = 0; y < _croppedBmp.Height; y++)
 			{
-				for (int x = 0; x < (_croppedBmp).Width; x++)
+				for (int x = 0; x < _croppedBmp.Width; x++)
 				{
 					p = Model.GetWeight(xy++);
 					

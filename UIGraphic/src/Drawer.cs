@@ -71,37 +71,37 @@ namespace UIGraphic
 
                 //lower right
                 graphicsObject.DrawLine(majorAxisPen, centre,
-                    new Point(centre.X + (int)Math.Ceiling((double)(length * Math.Cos(moment.ToRadians(rollDegrees)))), centre.Y + (int)Math.Ceiling((double)(length * Math.Sin(moment.ToRadians(rollDegrees))))));
+                    new Point(centre.X + (int)Math.Ceiling(length * Math.Cos(moment.ToRadians(rollDegrees))), centre.Y + (int)Math.Ceiling(length * Math.Sin(moment.ToRadians(rollDegrees)))));
 
                 //upper left
                 graphicsObject.DrawLine(majorAxisPen, centre,
-                    new Point(centre.X - (int)Math.Ceiling((double)(length * Math.Cos(moment.ToRadians(rollDegrees)))), centre.Y - (int)Math.Ceiling((double)(length * Math.Sin(moment.ToRadians(rollDegrees))))));
+                    new Point(centre.X - (int)Math.Ceiling(length * Math.Cos(moment.ToRadians(rollDegrees))), centre.Y - (int)Math.Ceiling(length * Math.Sin(moment.ToRadians(rollDegrees)))));
 
                 //lower left
                 graphicsObject.DrawLine(minorAxisPen, centre,
-                    new Point(centre.X - (int)Math.Ceiling((double)(width * Math.Cos(moment.ToRadians(90 - rollDegrees)))), centre.Y + (int)Math.Ceiling((double)(width * Math.Sin(moment.ToRadians(90 - rollDegrees))))));
+                    new Point(centre.X - (int)Math.Ceiling(width * Math.Cos(moment.ToRadians(90 - rollDegrees))), centre.Y + (int)Math.Ceiling(width * Math.Sin(moment.ToRadians(90 - rollDegrees)))));
 
                 //upper right
                 graphicsObject.DrawLine(minorAxisPen, centre,
-                    new Point(centre.X + (int)Math.Ceiling((double)(width * Math.Cos(moment.ToRadians(90 - rollDegrees)))), centre.Y - (int)Math.Ceiling((double)(width * Math.Sin(moment.ToRadians(90 - rollDegrees))))));
+                    new Point(centre.X + (int)Math.Ceiling(width * Math.Cos(moment.ToRadians(90 - rollDegrees))), centre.Y - (int)Math.Ceiling(width * Math.Sin(moment.ToRadians(90 - rollDegrees)))));
             }
             else
             {
                 //upper right
                 graphicsObject.DrawLine(majorAxisPen, centre,
-                    new Point(centre.X + (int)Math.Ceiling((double)(length * Math.Cos(rollRadians))), centre.Y - (int)Math.Ceiling((double)(length * Math.Sin(rollRadians)))));
+                    new Point(centre.X + (int)Math.Ceiling(length * Math.Cos(rollRadians)), centre.Y - (int)Math.Ceiling(length * Math.Sin(rollRadians))));
 
                 //lower left
                 graphicsObject.DrawLine(majorAxisPen, centre,
-                    new Point(centre.X - (int)Math.Ceiling((double)(length * Math.Cos(rollRadians))), centre.Y + (int)Math.Ceiling((double)(length * Math.Sin(rollRadians)))));
+                    new Point(centre.X - (int)Math.Ceiling(length * Math.Cos(rollRadians)), centre.Y + (int)Math.Ceiling(length * Math.Sin(rollRadians))));
 
                 //lower right
                 graphicsObject.DrawLine(minorAxisPen, centre,
-                    new Point(centre.X + (int)Math.Ceiling((double)(width * Math.Cos(moment.ToRadians(90 - rollDegrees)))), centre.Y + (int)Math.Ceiling((double)(width * Math.Sin(moment.ToRadians(90 - rollDegrees))))));
+                    new Point(centre.X + (int)Math.Ceiling(width * Math.Cos(moment.ToRadians(90 - rollDegrees))), centre.Y + (int)Math.Ceiling(width * Math.Sin(moment.ToRadians(90 - rollDegrees)))));
 
                 //upper left
                 graphicsObject.DrawLine(minorAxisPen, centre,
-                    new Point(centre.X - (int)Math.Ceiling((double)(width * Math.Cos(moment.ToRadians(90 - rollDegrees)))), centre.Y - (int)Math.Ceiling((double)(width * Math.Sin(moment.ToRadians(90 - rollDegrees))))));
+                    new Point(centre.X - (int)Math.Ceiling(width * Math.Cos(moment.ToRadians(90 - rollDegrees))), centre.Y - (int)Math.Ceiling(width * Math.Sin(moment.ToRadians(90 - rollDegrees)))));
             }
 
             graphicsObject.Dispose();
