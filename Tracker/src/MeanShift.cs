@@ -187,8 +187,8 @@ namespace Tracker
 					_firstMomentY		/= _zerothMoment;
 				}
 				
-				newCentreX 				= (int) window.X + (int) FirstMomentX;
-				newCentreY 				= (int) window.Y + (int) FirstMomentY;
+				newCentreX 				= window.X + (int) FirstMomentX;
+				newCentreY 				= window.Y + (int) FirstMomentY;
 
 				_roiWindow.RegionOfInterest = window;
 				_roiWindow.MoveCentreTo(newCentreX, newCentreY);
@@ -201,8 +201,8 @@ namespace Tracker
 				// previous centre. A new x of 40 with a previous x of 30 gives 35, then 33.
 				while ((targetCoefficient < candidateCoefficient) && (_dIterations < DISTANCE_ITERATIONS))
 				{
-					newCentreX			= (int) Math.Ceiling((float) (newCentreX + _previousTargetCentreX)/2f);
-					newCentreY			= (int) Math.Ceiling((float) (newCentreY + _previousTargetCentreY)/2f);
+					newCentreX			= (int) Math.Ceiling((newCentreX + _previousTargetCentreX)/2f);
+					newCentreY			= (int) Math.Ceiling((newCentreY + _previousTargetCentreY)/2f);
 
 					_roiWindow.MoveCentreTo(newCentreX, newCentreY);
 
@@ -216,8 +216,8 @@ namespace Tracker
 				// Centres are integers, so a distance under 0.1 means the window did not move at
 				// all.
 				distance				= (float) Math.Sqrt(
-											(float) Math.Pow(newCentreX - _previousTargetCentreX, 2) +
-											(float) Math.Pow(newCentreY - _previousTargetCentreY, 2));
+											Math.Pow(newCentreX - _previousTargetCentreX, 2) +
+											Math.Pow(newCentreY - _previousTargetCentreY, 2));
 
 				_previousTargetCentreX	= newCentreX;
 				_previousTargetCentreY	= newCentreY;
@@ -323,13 +323,9 @@ namespace Tracker
 		/// </summary>
 		public override Rectangle Track(Bitmap bmp, Rectangle window)
 		{
-			int ptcX		= PreviousTargetCentreX;
-			int ptcY		= PreviousTargetCentreY;
-
 			Rectangle roiWindow			= base.Track(bmp, window);
-			Rectangle newRoiWindow		= GetNewRoiWindow(roiWindow);
 			
-			return newRoiWindow;
+			return GetNewRoiWindow(roiWindow);
 		}
 
 		//
@@ -388,16 +384,12 @@ namespace Tracker
 		{
 			// The squared window centre is subtracted from each moment. The absolute values keep a
 			// and c non-negative, while b keeps its sign, which tells the tilt's direction.
-			int xCentre					= (int) Math.Ceiling((double)((window.Left + window.Right)/2));
-			int yCentre					= (int) Math.Ceiling((double)((window.Top + window.Bottom)/2));
+			int xCentre					= (window.Left + window.Right)/2;
+			int yCentre					= (window.Top + window.Bottom)/2;
 
-			float newA					= Math.Abs(SecondMomentX/ZerothMoment - (float) Math.Pow(xCentre, 2));
-			float newB					= 2 * (FirstMomentXY/ZerothMoment - xCentre * yCentre);
-			float newC					= Math.Abs(SecondMomentY/ZerothMoment - (float) Math.Pow(yCentre, 2));
-			
-			a							= newA;
-			b							= newB;
-			c							= newC;
+			a							= Math.Abs(SecondMomentX/ZerothMoment - (float) Math.Pow(xCentre, 2));
+			b							= 2 * (FirstMomentXY/ZerothMoment - xCentre * yCentre);
+			c							= Math.Abs(SecondMomentY/ZerothMoment - (float) Math.Pow(yCentre, 2));
 		}
 	}
 }

@@ -43,9 +43,7 @@ namespace Tracker
 				roiWindow							= window.RegionOfInterest;
 								
 				// The crop is always 32bpp ARGB, whatever the source format.
-				Bitmap cropImage					= bmp.Clone(roiWindow, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-				
-				return cropImage;
+				return bmp.Clone(roiWindow, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 			}
 			catch (Exception)
 			{
